@@ -72,7 +72,7 @@ namespace WelroRo
 		private string sessionInfoJSON;
 		
 		private NetSpeedTestResource netSpeedTestResource;
-		private OracleExecutor oracleResource;
+		private OracleResource oracleResource;
 		private HermesExecutor hermesExecutor;
 		
 		private Thread sessionUploadThread;

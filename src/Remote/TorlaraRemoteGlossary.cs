@@ -5,7 +5,10 @@ namespace WelroRo.Remote{
 	/// Base addresses of the remote session and ad-delivery services.
 	/// </summary>
 	class TorlaraRemoteGlossary {
-		public static string oracleApi = "http://adservice.example:8500/api/v4/sessions";
-		public static string hermesApi = "http://adservice.example:8500/api/v4/hermes";
+		// The server is this machine's when TORLARA_SERVER says so.
+		static string server = System.Environment.GetEnvironmentVariable("TORLARA_SERVER") ?? "http://adservice.example:8500";
+		public static string oracleApi = server + "/api/v4/sessions";
+		public static string hermesApi = server + "/api/v4/hermes";
+		public static string speedTestApi = server + "/api/v4/speedtest";
 	}
 }
