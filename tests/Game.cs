@@ -20,14 +20,28 @@ namespace Tests
     sealed class Game : IDisposable
     {
         public const string ID = "game";
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "torlara-test-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root = NewRoot();
         public readonly AdService Server;
 
+        /// <summary>Runs the test in a new AppDomain; its failure comes back as an Exception, since xunit's
+        /// cannot cross.</summary>
         public static void Run(CrossAppDomainDelegate test)
         {
             var domain = AppDomain.CreateDomain("game", null, AppDomain.CurrentDomain.SetupInformation);
-            try { domain.DoCallBack(test); }
+            try { domain.DoCallBack(new Isolated { test = test }.Run); }
             finally { AppDomain.Unload(domain); }
+        }
+
+        [Serializable]
+        class Isolated
+        {
+            public CrossAppDomainDelegate test;
+
+            public void Run()
+            {
+                try { test(); }
+                catch (Exception e) { throw new Exception(e.ToString()); }
+            }
         }
 
         /// <summary>With no ad IDs there is no server; with an empty list the server holds no ads.</summary>
@@ -88,7 +102,12 @@ namespace Tests
             return Server.Requests.Where(r => r.Contains(path)).ToArray();
         }
 
-        static int FreePort()
+        public static string NewRoot()
+        {
+            return Path.Combine(Path.GetTempPath(), "torlara-test-" + Guid.NewGuid().ToString("N"));
+        }
+
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

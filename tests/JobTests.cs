@@ -149,6 +149,7 @@ namespace Tests
                     StandInHost.SendApplicationPause(true);
                     Assert.True(Game.Until(() => File.Exists(game.Server.SessionsFile)));
                     Assert.Contains("t_PO_1", File.ReadAllText(game.Server.SessionsFile));
+                    Assert.Contains("Game in background.", Game.Log);
                     Assert.False(StandInHost.Play(1));
                 }
             });
