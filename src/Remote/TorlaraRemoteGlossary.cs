@@ -5,7 +5,7 @@ namespace WelroRo.Remote{
 	/// Base addresses of the remote session and ad-delivery services.
 	/// </summary>
 	class TorlaraRemoteGlossary {
-		// The server is this machine's when TORLARA_SERVER says so.
+		// TORLARA_SERVER points the SDK at another server, such as the ad-service stand-in.
 		static string server = System.Environment.GetEnvironmentVariable("TORLARA_SERVER") ?? "http://adservice.example:8500";
 		public static string oracleApi = server + "/api/v4/sessions";
 		public static string hermesApi = server + "/api/v4/hermes";
