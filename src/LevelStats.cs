@@ -32,6 +32,9 @@ namespace WelroRo{
 				adDisplayCampaignNames[i] = "devAssignedTexture";
 			}
 			adDisplayFigures = new string[7];
+			for (int i=0;i<adDisplayFigures.Length;i++) {
+				adDisplayFigures[i] = adDisplayCampaignNames[i]+">"+adDisplayViewDurations[i];
+			}
 		}
 
 		internal LevelStats (LevelStats l)
@@ -56,7 +59,7 @@ namespace WelroRo{
 				adDisplayCampaignNames[adDisplayValues.id] = Torlara.Instance.GetTorlaraAdByIndex(adDisplayValues.id).CampaignName;
 			}
 			// Rounded to two decimals through text, so 3.456 becomes 3.46.
-			adDisplayViewDurations[adDisplayValues.id] += float.Parse(adDisplayValues.displayDuration.ToString("#.##"));
+			adDisplayViewDurations[adDisplayValues.id] += float.Parse(adDisplayValues.displayDuration.ToString("0.##"));
 			// Rebuilds every slot's figure as name>duration, for example devAssignedTexture>3.46.
 			for (int i=0;i<adDisplayViewDurations.Length;i++) {
 				adDisplayFigures[i] = adDisplayCampaignNames[i]+">"+adDisplayViewDurations[i];

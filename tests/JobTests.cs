@@ -126,13 +126,19 @@ namespace Tests
                     Assert.True(Game.Until(() => display.status == TorlaraAdDisplayStatus.Cached));
                     Application.LoadLevel(1);
                     Assert.Contains("Scene change/close", Game.Log);
-                    Game.Display(0);
+                    var shortly = Game.Display(0);
                     StandInHost.Play(0.5f);
+                    shortly.displayDuration = 0.003f;
+                    Application.LoadLevel(2);
+                    var unseen = Game.Display(0);
+                    StandInHost.Play(0.5f);
+                    unseen.displayDuration = 0;
                     Torlara.QuitGame();
                     Assert.True(StandInHost.Play(5));
                     var levels = File.ReadAllText(game.Prophet);
-                    Assert.Matches("t_PO_1\\\\\":\\\\\"spring.png>[0-9.]+\\\\\".*LevelNumber\\\\\":\\\\\"1\\\\\"", levels);
+                    Assert.Matches("t_PO_1\\\\\":\\\\\"spring.png>[0-9.]+\\\\\".*LevelNumber\\\\\":\\\\\"1\\\\\",\\\\\"t_PO_1\\\\\":\\\\\"spring.png>0\\\\\"", levels);
                     Assert.Contains("LevelNumber\\\":\\\"0\\\"", levels);
+                    Assert.Matches("LevelNumber\\\\\":\\\\\"2\\\\\",\\\\\"t_PO_1\\\\\":\\\\\"devAssignedTexture>0\\\\\".*sessionDuration", levels);
                 }
             });
         }
