@@ -287,9 +287,6 @@ namespace WelroRo
 			hermesExecutor.GetAdResponseAsJSON(gameID, Ecosystem.GetDeviceIdentifier(), Ecosystem.GetAllAsString(false), new HermesResponse() {
 				responseValues = values => {
 
-					// Set on any server reply, including failures and no inventory, before the
-					// response case is checked.
-					hasCampaign = true;
 				
 					if (values.ResponseCase == HermesResponseCase.Success){
 						TorlaraConsole.Log ("Server responded to ad request."+values.JSONResponse);
@@ -300,6 +297,7 @@ namespace WelroRo
 						// when the new campaign passes the consistency check.
 						if (campaign.HandleInconsistencyIssues ()) {
 							TorlaraCampaign.EmptyCampaignDirectory ();
+							hasCampaign = true;
 
 							var download = new TorlaraCampaignDownloadResource();
 							download.DownloadCampaign(campaign);

@@ -28,6 +28,7 @@ namespace  WelroRo.Ads{
             // again on later completions.
             webClient.DownloadFileCompleted += ( (Object sender, AsyncCompletedEventArgs e) => {
                 invokingCampaignDownloadResource.AdDownloaded (torlaraAdToDownload);
+                webClient.Dispose ();
             });
             webClient.DownloadFileAsync (new Uri (torlaraAdToDownload.ServerPath), 
                                         localPath);
