@@ -157,14 +157,13 @@ namespace WelroRo
 		void CreateTorlaraCache ()
 		{
 			GameObject objCache = new GameObject("TorlaraCache");
-			var cache = objCache.AddComponent<TorlaraCache> ();
+			objCache.AddComponent<TorlaraCache> ();
 		}
 		#endregion
 		#region TorlaraMonitor
 		void CreateTorlaraMonitor()
 		{
-			var monitor = TorlaraMonitor.Instance;
-			monitor.Create ();
+			TorlaraMonitor.Instance.Create ();
 		}
 		#endregion
 		#region LOCAL_STORAGE
@@ -324,7 +323,7 @@ namespace WelroRo
 		{
 			TorlaraConsole.Log("Checking for offline stored campaigns");
 			// Unlike the server path, the campaign directory is not emptied before this download.
-			campaign =(TorlaraCampaign.FromDownloadedFiles());
+			campaign = TorlaraCampaign.FromDownloadedFiles();
 			if(campaign.IsEmpty)
 			{
 				TorlaraConsole.Error("No offline campaigns found!");
@@ -348,7 +347,7 @@ namespace WelroRo
 		/// </summary>
 		void AttemptStubCampaign()
 		{
-			campaign =(TorlaraCampaign.FromServerStub());
+			campaign = TorlaraCampaign.FromServerStub();
 			if(campaign.IsEmpty)
 			{
 				TorlaraConsole.Error("No stubs stored. Add some stub images under <torlaraDirecitory>/stubServer in the server friendly format");
