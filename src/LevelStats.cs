@@ -21,7 +21,7 @@ namespace WelroRo{
 		{
 			// Seven slots, indexed by display id, so valid ids are 0 to 6.
 			adDisplayViewDurations = new float[7];
-			for (int i=0;i<7;i++) {
+			for (int i=0;i<adDisplayViewDurations.Length;i++) {
 				adDisplayViewDurations[i]  = 0;
 			}
 			
@@ -92,8 +92,8 @@ namespace WelroRo{
 				d.Add("GPT", levelPlayDuration.ToString());
 				d.Add ("LevelNumber", levelId.ToString());
 
-				for (int i=0;i<7;i++) {
-					d.Add("t_PO_"+(i+1),((object)(adDisplayFigures[i])).ToString());
+				for (int i=0;i<adDisplayFigures.Length;i++) {
+					d.Add("t_PO_"+(i+1),adDisplayFigures[i].ToString());
 				}
 				
 				d.Add("sessionDuration", TorlaraMonitor.Instance.SessionDuration);
