@@ -13,8 +13,7 @@ namespace WelroRo.Local {
             List<SessionInfo> finalSessionInfos = new List<SessionInfo>();
             for (int i = 0; i < sessionsString.Length; i++) {
                 if (sessionsString[i] != "" && sessionsString[i] != null) {
-                    SessionInfo temp = new SessionInfo();
-                    finalSessionInfos.Add(temp);
+                    finalSessionInfos.Add(new SessionInfo());
                 }
             }
 
@@ -28,11 +27,8 @@ namespace WelroRo.Local {
             string[] sessionsString = content.Split('|');
             List<SessionInfo> finalSessionInfos = new List<SessionInfo>();
 
-            SessionInfo temp = new SessionInfo();
-
             for (int i = 0; i < sessionsString.Length; i++) {
-                temp = (SessionInfo)Json.Deserialize(sessionsString[i]);
-                finalSessionInfos.Add(temp);
+                finalSessionInfos.Add((SessionInfo)Json.Deserialize(sessionsString[i]));
             }
 
             return finalSessionInfos.ToArray();
