@@ -93,63 +93,63 @@ namespace WelroRo.Ads
             // is found, the shader field stays as it was.
             if (textureType == TorlaraAdTextureType.Opaque)
             {
-                Shader unlit_URP;
-                if ((unlit_URP = Shader.Find("Unlit/Texture")) != null)
+                Shader unlit;
+                if ((unlit = Shader.Find("Unlit/Texture")) != null)
                 {
-                    unlitShader = unlit_URP;
+                    unlitShader = unlit;
                 }
-                else if ((unlit_URP = Shader.Find("Legacy/Unlit/Texture")) != null)
+                else if ((unlit = Shader.Find("Legacy/Unlit/Texture")) != null)
                 {
-                    unlitShader = unlit_URP;
+                    unlitShader = unlit;
                 }
-                else if ((unlit_URP = Shader.Find("Legacy Shaders/Unlit/Texture")) != null)
+                else if ((unlit = Shader.Find("Legacy Shaders/Unlit/Texture")) != null)
                 {
-                    unlitShader = unlit_URP;
+                    unlitShader = unlit;
                 }
 
-                Shader lit_URP;
-                if ((lit_URP = Shader.Find("Diffuse")) != null)
+                Shader lit;
+                if ((lit = Shader.Find("Diffuse")) != null)
                 {
-                    litShader = lit_URP;
+                    litShader = lit;
                 }
 
 
             }
             else
             {
-                Shader unlit_URP;
-                if ((unlit_URP = Shader.Find("Unlit/Transparent")) != null)
+                Shader unlit;
+                if ((unlit = Shader.Find("Unlit/Transparent")) != null)
                 {
-                    unlitShader = unlit_URP;
+                    unlitShader = unlit;
                 }
-                else if ((unlit_URP = Shader.Find("Legacy/Unlit/Transparent")) != null)
+                else if ((unlit = Shader.Find("Legacy/Unlit/Transparent")) != null)
                 {
-                    unlitShader = unlit_URP;
+                    unlitShader = unlit;
                 }
-                else if ((unlit_URP = Shader.Find("Legacy Shaders/Unlit/Transparent")) != null)
+                else if ((unlit = Shader.Find("Legacy Shaders/Unlit/Transparent")) != null)
                 {
-                    unlitShader = unlit_URP;
+                    unlitShader = unlit;
                 }
 
-                Shader lit_URP;
-                if ((lit_URP = Shader.Find("Legacy Shaders/Transparent/Diffuse")) != null)
+                Shader lit;
+                if ((lit = Shader.Find("Legacy Shaders/Transparent/Diffuse")) != null)
                 {
-                    litShader = lit_URP;
+                    litShader = lit;
                     return;
                 }
-                else if ((lit_URP = Shader.Find("Legacy Shaders/Diffuse/Transparent")) != null)
+                else if ((lit = Shader.Find("Legacy Shaders/Diffuse/Transparent")) != null)
                 {
-                    litShader = lit_URP;
+                    litShader = lit;
                     return;
                 }
-                else if ((lit_URP = Shader.Find("Transparent/Diffuse")) != null)
+                else if ((lit = Shader.Find("Transparent/Diffuse")) != null)
                 {
-                    litShader = lit_URP;
+                    litShader = lit;
                     return;
                 }
-                else if ((lit_URP = Shader.Find("Diffuse/Transparent")) != null)
+                else if ((lit = Shader.Find("Diffuse/Transparent")) != null)
                 {
-                    litShader = lit_URP;
+                    litShader = lit;
                     return;
                 }
 
