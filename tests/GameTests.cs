@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>One test a job, each a game started as a host starts it.</summary>
-    public class JobTests
+    /// <summary>One test for each thing the SDK does for a game, each game started as a host starts it.</summary>
+    public class GameTests
     {
         [Fact]
         public void StartCreatesTheFoldersAndASecondInitOnlyLogs()
